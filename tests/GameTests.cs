@@ -59,10 +59,10 @@ public class GameTests
                 if (board[level, rod] != -1) Ring(board[level, rod]).transform.position = Slot(rod, level);
     }
 
-    static void Win()
+    static void Win(bool swapped = false)
     {
         Program.Start();
-        ArrangeLastMove(false);
+        ArrangeLastMove(swapped);
         Click(5, 0.25f);
         Click(4, 0.25f);
     }
@@ -117,10 +117,7 @@ public class GameTests
     [Fact]
     public void LastDropOfASolvedBoardWinsAndIgnoresLaterClicks()
     {
-        Program.Start();
-        ArrangeLastMove(true);
-        Click(5, 0.25f);
-        Click(4, 0.25f);
+        Win(swapped: true);
         Assert.False(Field<GameObject>("panel").active);
 
         Win();
