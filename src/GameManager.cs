@@ -117,6 +117,7 @@ public class GameManager : MonoBehaviour
                                break;                 // exit from loop
                             }    
                         }
+                        if (curRing == null) return;    // no top ring: the clicked ring flies over an empty rod
                         myTarget = curRing.transform.position;
                         curRing.GetComponent<Tor>().RingUp(new Vector3(myTarget.x, 3.35f, myTarget.z));
                     }

@@ -90,6 +90,18 @@ public class GameTests
         Assert.Equal(-1, board[4, 2]);
         Assert.Equal("tor_UP", Sound);
         Assert.Contains($"MouseUp to Tor id={bottom}", output.ToString());
+
+        // Empty rod 0, then click its last ring while it still flies over rod 0 to rod 5.
+        Program.Start();
+        board = Field<int[,]>("posTors");
+        int last = board[0, 0];
+        for (int rod = 1; rod < 5; rod++) { Click(0, 0.25f); Click(rod, 2.9f); }
+        Click(0, 0.25f);
+        Engine.Frame(1 / 60f, new Vector3(RodX(5), 2.9f, 0));
+        Engine.Frame(1 / 60f, Ring(last).transform.position);
+        for (int i = 0; i < 200; i++) Engine.Frame(1 / 60f);
+        Assert.Equal(Slot(5, 5), Ring(last).transform.position);
+        Assert.Null(Field<GameObject>("curRing"));
     }
 
     [Fact]
