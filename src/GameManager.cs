@@ -77,7 +77,7 @@ public class GameManager : MonoBehaviour
 
         if (Input.GetMouseButtonDown(0))
         {
-            int x, y;
+            int x;
             Vector3 myTarget;
 
             Ray ray = _camera.ScreenPointToRay(Input.mousePosition);
