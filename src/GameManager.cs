@@ -211,7 +211,7 @@ public class GameManager : MonoBehaviour
                 mr.materials = new Material[] { mr.materials[i / 6] };      // set colors for torps
                 arrTors[i].transform.Rotate(90.0f, 0.0f, 0.0f);
                 // Scale grows with ID % 6, so a lower remainder is a smaller ring.
-                arrTors[i].transform.localScale = new Vector3((float)((20 *(0.8 + 0.31 * (i % 6)))),(float)(20 *(0.8 + 0.31 * (i % 6))), 55);
+                arrTors[i].transform.localScale = new Vector3((float)(20 *(0.8 + 0.31 * (i % 6))),(float)(20 *(0.8 + 0.31 * (i % 6))), 55);
             }
 
             Shuffle(arrTors);
