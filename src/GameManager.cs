@@ -196,7 +196,7 @@ public class GameManager : MonoBehaviour
         if( modeGame == 5 )         // level for 5 tors
         {
             posTors = new int[6, 6];    // init array
-            // Six colours times five sizes, IDs 0..29; the material is ID / 6, so each colour is
+            // Five colours times six sizes, IDs 0..29; the material is ID / 6, so each colour is
             // given six IDs in a row.
             arrTors = new GameObject[30];      // init array of torp
 
@@ -226,7 +226,7 @@ public class GameManager : MonoBehaviour
                 }
             for(var i = 0; i < 6; i++)
             {
-                posTors[5, i] = -1;             // clear first rod
+                posTors[5, i] = -1;             // clear top level
             }
         }
     }
